@@ -8,5 +8,15 @@ namespace Bralavia.Business.CageStock.Domain.Entities
         {
 
         }
+
+        public string IsoCode { get; set; }
+
+        public decimal Denomination { get; set; }
+
+        public decimal Quantity { get; set; }
+
+        public int? CurrencyType { get; set; }
+
+        public long? ChipId { get; set; }
     }
 }

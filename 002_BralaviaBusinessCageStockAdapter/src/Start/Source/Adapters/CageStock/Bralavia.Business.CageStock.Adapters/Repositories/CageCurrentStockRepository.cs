@@ -17,7 +17,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
     {
         public IEnumerable<CageCurrentStock> GetCageCurrentStock()
         {
-            Log.Write(LoggerEnums.LevelsLog.Debug, "Bralavia.Business.CageStock.Adapters.Repositories.CageCurrentStockRepository - Call stored procedure CageCurrentStock");
+            Log.Write(LoggerEnums.LevelsLog.debug, "Bralavia.Business.CageStock.Adapters.Repositories.CageCurrentStockRepository - Call stored procedure CageCurrentStock");
 
             return DataAdapterManager.Query("CageCurrentStock", Transaction,
             CommandType.StoredProcedure);
