@@ -5,10 +5,8 @@ namespace Bralavia.Core.UseCases.Interfaces
     /// <summary>Result of a use case: messages and errors</summary>
     public class RequestResult : IRequestResultBuilder
     {
-        /// <summary>Messages</summary>
         public List<string> Messages { get; } = new List<string>();
 
-        /// <summary>Errors, each with its code</summary>
         public List<(string Code, string Message)> Errors { get; } = new List<(string Code, string Message)>();
 
         public void AddMessage(string message) => Messages.Add(message);
@@ -19,7 +17,6 @@ namespace Bralavia.Core.UseCases.Interfaces
     /// <summary>Result of a use case: values, messages and errors</summary>
     public class RequestResult<T> : RequestResult, IRequestResultBuilder<T>
     {
-        /// <summary>Values</summary>
         public List<T> Values { get; } = new List<T>();
 
         public void AddValue(T value) => Values.Add(value);
