@@ -22,6 +22,7 @@ public static class StandIn
     static readonly SqliteConnection Db = new SqliteConnection("Data Source=:memory:");
     static readonly Dictionary<string, string> Procedures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     static readonly Regex Keyword = new Regex(@"\G(?<![\w@])(ELSE|IF|DECLARE|SET\s+@|UPDATE|INSERT|DELETE)\b", I);
+    static readonly BinaryWriter Discard = new BinaryWriter(Stream.Null);
     static readonly SemaphoreSlim Gate = new SemaphoreSlim(1);
     static readonly byte[] Collation = { 9, 4, 0xD0, 0, 0x34 }, Descriptor = { 8, 1, 0, 0, 0, 0, 0, 0, 0 };
 
@@ -43,7 +44,7 @@ public static class StandIn
                 {
                     var procedure = Regex.Match(batch, @"^\s*CREATE\s+PROC(EDURE)?\s+(\w+)\s+AS\s", I);
                     if (procedure.Success) Procedures[procedure.Groups[2].Value] = batch.Substring(procedure.Length);
-                    else Run(batch, new Dictionary<string, object>(), new BinaryWriter(Stream.Null));
+                    else Run(batch, new Dictionary<string, object>(), Discard);
                 }
             }
         }
@@ -92,7 +93,7 @@ public static class StandIn
                     r.BaseStream.Position = r.ReadInt32();
                     int request = r.ReadUInt16();
                     if (request == 5) Gate.Wait();
-                    Run(request == 5 ? "BEGIN" : request == 7 ? "COMMIT" : "ROLLBACK", null, new BinaryWriter(Stream.Null));
+                    Run(request == 5 ? "BEGIN" : request == 7 ? "COMMIT" : "ROLLBACK", null, Discard);
                     if (request != 5) Gate.Release();
                     inTransaction = request == 5;
                     EnvChange(w, request == 5 ? 8 : request == 7 ? 9 : 10, inTransaction ? Descriptor : [0], inTransaction ? [0] : Descriptor);
@@ -115,7 +116,7 @@ public static class StandIn
         {
             if (inTransaction)
             {
-                Run("ROLLBACK", null, new BinaryWriter(Stream.Null));
+                Run("ROLLBACK", null, Discard);
                 Gate.Release();
             }
             client.Dispose();
@@ -190,13 +191,13 @@ public static class StandIn
         }
         else if (m.Groups[3].Success)
         {
-            if (run) variables[m.Groups[3].Value] = Command("SELECT " + sql[(i + m.Length)..end], variables).ExecuteScalar();
+            if (run) variables[m.Groups[3].Value] = Scalar("SELECT " + sql[(i + m.Length)..end], variables);
         }
         else if (m.Success)
         {
             int open = i + m.Length, depth = 0;
             for (end = open; end == open || depth > 0; end++) depth += sql[end] == '(' ? 1 : sql[end] == ')' ? -1 : 0;
-            bool exists = run && (long)Command("SELECT EXISTS" + sql[open..end], variables).ExecuteScalar() == 1;
+            bool exists = run && (long)Scalar("SELECT EXISTS" + sql[open..end], variables) == 1;
             end = Statement(sql, end, variables, w, exists);
             var otherwise = Regex.Match(sql.Substring(end), @"^\s*ELSE\b", I);
             if (otherwise.Success) end = Statement(sql, end + otherwise.Length, variables, w, run && !exists);
@@ -239,10 +240,17 @@ public static class StandIn
         return command;
     }
 
+    static object Scalar(string sql, Dictionary<string, object> variables)
+    {
+        using var command = Command(sql, variables);
+        return command.ExecuteScalar();
+    }
+
     // One statement: its rows, each column INTN, MONEYN or NVARCHAR by its declared type or values, or the rows it changed
     static void Execute(string sql, Dictionary<string, object> variables, BinaryWriter w)
     {
-        using var reader = Command(sql, variables).ExecuteReader();
+        using var command = Command(sql, variables);
+        using var reader = command.ExecuteReader();
         var rows = new List<object[]>();
         var types = new string[reader.FieldCount];
         while (types.Length > 0 && reader.Read())
