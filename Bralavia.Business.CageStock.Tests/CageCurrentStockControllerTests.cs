@@ -73,9 +73,9 @@ namespace Bralavia.Business.CageStock.Tests
         public void FromCashierSetsTheStockOnlyWhileItEqualsTheCashierFigure()
         {
             Save(CageOperationType.FROM_BANK, "DDD", 5, 10);
-            Assert.Empty(Save(CageOperationType.FromCashier, "DDD", 5, 4, cashier: 10).Errors);
+            Assert.Empty(Save(CageOperationType.FROM_CASHIER, "DDD", 5, 4, cashier: 10).Errors);
             Assert.Equal(4m, Stock("DDD")[0].Item2);
-            Assert.Equal("0", Assert.Single(Save(CageOperationType.FromCashier, "DDD", 5, 9, cashier: 10).Errors).Code);
+            Assert.Equal("0", Assert.Single(Save(CageOperationType.FROM_CASHIER, "DDD", 5, 9, cashier: 10).Errors).Code);
             Assert.Equal(4m, Stock("DDD")[0].Item2);
         }
 

@@ -61,7 +61,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                         sqlCommand.Parameters.Add("@pQuantity", SqlDbType.Int).Value = (int)quantity;
                     }
 
-                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FromCashier &&
+                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FROM_CASHIER &&
                         !saveCageCurrentStockInDto.IsCancellMovement)
                     {
                         if (saveCageCurrentStockInDto.Row[0].ToString() != "X01" &&
@@ -109,7 +109,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                     sqlStatement.AppendLine("                AND   CGS_DENOMINATION       = @pDenomination           ");
                     sqlStatement.AppendLine("                AND   CGS_CAGE_CURRENCY_TYPE = @pCurrencyType )         ");
                     sqlStatement.AppendLine("  UPDATE   CAGE_STOCK                                                   ");
-                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FromCashier)
+                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FROM_CASHIER)
                     {
                         sqlStatement.AppendLine("     SET  CGS_QUANTITY        = @pQuantity                            ");
                     }
@@ -121,7 +121,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                     sqlStatement.AppendLine("     AND  CGS_DENOMINATION        = @pDenomination                      ");
                     sqlStatement.AppendLine("     AND  CGS_CAGE_CURRENCY_TYPE  = @pCurrencyType                      ");
 
-                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FromCashier &&
+                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FROM_CASHIER &&
                         !saveCageCurrentStockInDto.IsCancellMovement)
                     {
                         sqlStatement.AppendLine("   AND  CGS_QUANTITY  = @pCashierQuantity                             ");
@@ -159,7 +159,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                     sqlStatement.AppendLine("               FROM   CHIPS_STOCK                                       ");
                     sqlStatement.AppendLine("              WHERE   CHSK_CHIP_ID   = @ChipId )                        ");
                     sqlStatement.AppendLine("  UPDATE   CHIPS_STOCK                                                  ");
-                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FromCashier)
+                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FROM_CASHIER)
                     {
                         sqlStatement.AppendLine("     SET  CHSK_QUANTITY     = @pQuantity                              ");
                     }
@@ -169,7 +169,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                     }
                     sqlStatement.AppendLine("   WHERE  CHSK_CHIP_ID        = @ChipId                                 ");
 
-                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FromCashier &&
+                    if (saveCageCurrentStockInDto.OperationType == CageOperationType.FROM_CASHIER &&
                         !saveCageCurrentStockInDto.IsCancellMovement)
                     {
                         sqlStatement.AppendLine("   AND  CHSK_QUANTITY       = @pCashierQuantity                       ");

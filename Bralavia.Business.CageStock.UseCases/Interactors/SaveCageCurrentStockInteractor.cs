@@ -93,7 +93,7 @@ namespace Bralavia.Business.CageStock.UseCases.Interactors
             {
                 resultBuilder.AddMessage("data was retrieved sucessfully");
 
-                if (data.OperationType == CageOperationType.FromCashier && !data.IsCancellMovement)
+                if (data.OperationType == CageOperationType.FROM_CASHIER && !data.IsCancellMovement)
                 {
                     if ((decimal)data.Row[1] < 0 && (decimal)data.Row[1] != -200)
                     {

@@ -14,7 +14,7 @@ namespace Bralavia.Constants.Legacy
             FROM_BANK,
             FROM_BANKCARD,
             FROM_REMITTANCE,
-            FromCashier,
+            FROM_CASHIER,
             DENOMINATIONS_FROM_CASHIER,
             CHIPS_SALE_WITH_CASH_OUT,
             CHIPS_PURCHASE_WITH_CASH_IN
