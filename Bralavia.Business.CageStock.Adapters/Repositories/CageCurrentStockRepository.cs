@@ -37,7 +37,7 @@ namespace Bralavia.Business.CageStock.Adapters.Repositories
                     sqlCommand.Parameters.Add("@pDrawing", SqlDbType.NVarChar, 50).Value = saveCageCurrentStockInDto.Row[6].ToString();
                     if ((Int64)saveCageCurrentStockInDto.Row[7] > 0)
                     {
-                        sqlCommand.Parameters.Add("@pChipId", SqlDbType.BigInt).Value = (Int64)saveCageCurrentStockInDto.Row[7];
+                        sqlCommand.Parameters.Add("@pChipId", SqlDbType.BigInt).Value = saveCageCurrentStockInDto.Row[7];
                     }
                     else
                     {
